@@ -1,0 +1,16 @@
+using UnityEngine;
+
+using Solvira.Device.Input;
+using Solvira.Device.Input.Internal;
+using Solvira.PatientManager;
+
+public class DelsysTrigger : MonoBehaviour
+{
+	// Use this for initialization
+	void Start () {
+	}
+	
+	// Update is called once per frame
+	void Update () {
+    }
+}
