@@ -1,7 +1,5 @@
 using UnityEngine;
 
-using Solvira.Device.Input;
-using Solvira.Device.Input.Internal;
 using Solvira.PatientManager;
 
 public class DelsysTrigger : MonoBehaviour

@@ -223,7 +223,7 @@ public class ExerciceManager : MonoBehaviour
         // The centre of pressure is scaled to 90% here. flexibleMode zeroes one or both axes. y
         // feeds pitch and x feeds roll.
         Vector2 CoP = 0.9f * StaticVR_Manager.GetFlexibleModeCoP();
-        if (Variables.instance.flexibleMode == Variables.FlexibleMode.Off) CoP = Vector2.zero;
+        if (Variables.instance.flexibleMode == Variables.FlexibleMode.Still) CoP = Vector2.zero;
         if (Variables.instance.flexibleMode == Variables.FlexibleMode.Anteroposterior) CoP.x = 0;
         if (Variables.instance.flexibleMode == Variables.FlexibleMode.Mediolateral) CoP.y = 0;
 

@@ -7,6 +7,15 @@ using Solvira.PatientManager;
 [ExecuteInEditMode]
 public class GPSynchronizer : MonoBehaviour
 {
-    void Awake() => Initialize();
+    /// <summary>
+    /// The settings are imported first: GPv3 reads its data folder and language from them.
+    /// </summary>
+    void Awake()
+    {
+        FileLoader.ImportLocalSettings(true);
+        FileLoader.ImportDeviceSettings(true);
+        FileLoader.ImportCommonSettings(true);
+        Initialize(true);
+    }
     public void Initialize(bool force = false) => GPv3.Initialize(force);
 }

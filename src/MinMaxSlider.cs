@@ -19,7 +19,7 @@ public class MinMaxSlider : MonoBehaviour
 
     public Slider sliderMin, sliderMax;
     public Text label;
-    public UnityEventMinMax OnValueChanged;
+    public UnityEventMinMax OnValueChanged = new UnityEventMinMax();
 
     public bool randomDuration = true;
 

@@ -12,7 +12,7 @@ public class SwitchBox : MonoBehaviour
     // --- Events
     [System.Serializable]
     public class UnityEventInt : UnityEvent<int> { };
-    public UnityEventInt OnValueChanged;
+    public UnityEventInt OnValueChanged = new UnityEventInt();
 
 
     

@@ -91,9 +91,9 @@ public class UIManager_Exercice : MonoBehaviour
         sliderPauseDuration.randomDuration = Variables.GetSingleton().randomDurations;
         sliderImpulsionDuration.randomDuration = Variables.GetSingleton().randomDurations;
 
-        exerciceMode.options[0].text = PatientManager.GPv3.GetTranslation("\"exercice_tilt\"");
-        exerciceMode.options[1].text = PatientManager.GPv3.GetTranslation("\"exercice_impulse\"");
-        exerciceMode.options[2].text = PatientManager.GPv3.GetTranslation("\"exercice_flexible\"");
+        exerciceMode.options[0].text = GPv3.GetTranslation("\"exercice_tilt\"");
+        exerciceMode.options[1].text = GPv3.GetTranslation("\"exercice_impulse\"");
+        exerciceMode.options[2].text = GPv3.GetTranslation("\"exercice_flexible\"");
 
         if (Input.GetKeyDown(KeyCode.Space))
         {
@@ -111,7 +111,7 @@ public class UIManager_Exercice : MonoBehaviour
 
         scoreValue.text = exerciceManager.GetScore().ToString("F0");
 
-        durationLabel.text = (Variables.instance.limitedDuration ? PatientManager.GPv3.GetTranslation("\"remainingDuration\"") : PatientManager.GPv3.GetTranslation("\"elapsedDuration\""));
+        durationLabel.text = (Variables.instance.limitedDuration ? GPv3.GetTranslation("\"remainingDuration\"") : GPv3.GetTranslation("\"elapsedDuration\""));
         // In limited mode the display counts down from sessionDuration, and goes negative once
         // elapsed time passes it.
         durationValue.text = (Variables.instance.limitedDuration ? (Variables.instance.sessionDuration - exerciceManager.timeElapsed) : exerciceManager.timeElapsed).ToString("F0");

@@ -253,6 +253,8 @@ public class UIManager_Menu : MonoBehaviour
         {
             Variables.GetSingleton().movements = (Variables.Movements)index;
 
+            // The preset's own direction toggles must not turn the movement into Manual.
+            dontTriggerEvent = true;
             switch (index)
             {
                 // Preset 0 turns on every direction, 1 the first eight, 2 the even indices below
@@ -279,6 +281,7 @@ public class UIManager_Menu : MonoBehaviour
                     }
                     break;
             }
+            dontTriggerEvent = false;
 
             // Records the choice in the ghost dropdown, which Initialisation reads to restore the
             // selection.

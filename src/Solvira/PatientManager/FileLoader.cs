@@ -27,7 +27,7 @@ namespace Solvira.PatientManager
         {
             get
             {
-                return CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "/Solvira/SolviraGPv3");
+                return CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create) + "/Solvira/SolviraGPv3");
             }
         }
 
@@ -37,7 +37,7 @@ namespace Solvira.PatientManager
             {
                 // "Low" is appended to the LocalApplicationData path itself, making a sibling
                 // folder next to it rather than a subfolder.
-                return CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "Low/Solvira/SolviraData");
+                return CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create) + "Low/Solvira/SolviraData");
             }
         }
 

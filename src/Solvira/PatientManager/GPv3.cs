@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Solvira.PatientManager.Settings;
-using Solvira.PlayerManager;
 using Solvira.Utility;
-using static Solvira.Menu.LanguageText;
 
 namespace Solvira.PatientManager
 {

@@ -67,6 +67,8 @@ namespace Solvira.PatientManager
 
             _isPlaying = playOnAwake;
 
+            if (!DuplicatedSingleton)
+                Communication.Listen(System.Console.In);
             Communication.OnPlay.AddListener(Play);
             Communication.OnPause.AddListener(Pause);
             Communication.OnStop.AddListener(Quit);
@@ -75,6 +77,8 @@ namespace Solvira.PatientManager
 
         private void LateUpdate()
         {
+            Communication.Update();
+
             if (_isPlaying)
             {
                 // Scaled deltaTime is used, so the session clock follows Time.timeScale.

@@ -4,6 +4,7 @@ using Solvira.PatientManager;
 
 namespace Solvira.Utility.UI
 {
+    using Settings = Solvira.PatientManager.Settings;
     /// <summary>
     /// Runs in edit mode as well, to preview the label.
     /// </summary>

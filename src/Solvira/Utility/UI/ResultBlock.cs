@@ -95,9 +95,9 @@ namespace Solvira.Utility.UI
             {
 				if(string.IsNullOrEmpty(results.unit))
 				{
-					return ((float)results.value).ToString("F" + GetStepDecimals());
+					return System.Convert.ToSingle(results.value).ToString("F" + GetStepDecimals());
 				}
-				return ((float)results.value).ToString("F" + GetStepDecimals()) + results.unit;
+				return System.Convert.ToSingle(results.value).ToString("F" + GetStepDecimals()) + results.unit;
 			}
             if(string.IsNullOrEmpty(results.unit))
             {

@@ -6,6 +6,7 @@ using Debug = UnityEngine.Debug;
 
 namespace Solvira.Utility.UI
 {
+    using Settings = Solvira.PatientManager.Settings;
     /// <summary>
     /// Runs in edit mode too, so button labels, layout and visibility can be previewed in the
     /// editor.

@@ -4,15 +4,13 @@ using System.Diagnostics.Tracing;
 using System.IO.Ports;
 using System.Linq;
 using Solvira;
-using Solvira.Filter;
 using Solvira.Math.SpecialStructures;
-using Solvira.Scenario;
 using Solvira.Tools;
-using Solvira.Tools.Source;
 using Solvira.Utility;
 using UnityEngine;
 
 using Debug = UnityEngine.Debug;
+using KFORCEPlates = Solvira.Device.Platform.Internal.StaticVR;
 
 namespace Solvira.Device.Platform.Internal.StaticVR
 {
@@ -105,7 +103,7 @@ namespace Solvira.Device.Platform.Internal.StaticVR
             }
         }
 
-        public override StaticVRState.State GetState()
+        public override StaticVR_Manager.State GetState()
         {
             return base.GetState();
         }
@@ -125,7 +123,7 @@ namespace Solvira.Device.Platform.Internal.StaticVR
         {
             // Reports zero outside Running, so callers never see weight from a half-connected or
             // closing device.
-            if (GetState() != StaticVRState.State.Running)
+            if (GetState() != StaticVR_Manager.State.Running)
             {
                 return 0;
             }
@@ -178,7 +176,7 @@ namespace Solvira.Device.Platform.Internal.StaticVR
         /// </summary>
         public float GetWeight(WeightFlag flag)
         {
-            if (GetState() != StaticVRState.State.Running)
+            if (GetState() != StaticVR_Manager.State.Running)
             {
                 return 0;
             }

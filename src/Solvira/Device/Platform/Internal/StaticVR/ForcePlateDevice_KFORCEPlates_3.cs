@@ -1,9 +1,7 @@
 using System.IO.Ports;
 using UnityEngine;
-using UnityEngine.Windows;
 using Solvira.Device.Platform.Internal.StaticVR;
 using Solvira.Tools;
-using Solvira.Tools.Source;
 using Solvira.Utility;
 
 namespace Solvira.Device.Platform.Internal.StaticVR
@@ -32,7 +30,7 @@ namespace Solvira.Device.Platform.Internal.StaticVR
         /// Unlike the base class, this reports Disabled when the machine is missing or stopped, and
         /// logs the reason each time it is called.
         /// </summary>
-        public override StaticVRState.State GetState()
+        public override StaticVR_Manager.State GetState()
         {
             if (_stateMachine == null || _stateMachine.IsRunning() == false)
             {
@@ -44,10 +42,10 @@ namespace Solvira.Device.Platform.Internal.StaticVR
                 {
                     Debug.LogError("StateMachine not running !");
                 }
-                return StaticVRState.State.Disabled;
+                return StaticVR_Manager.State.Disabled;
             }
-            // This relies on the state IDs matching the values of StaticVRState.State.
-            return (StaticVRState.State)_stateMachine.GetStateID();
+            // This relies on the state IDs matching the values of StaticVR_Manager.State.
+            return (StaticVR_Manager.State)_stateMachine.GetStateID();
         }
     }
 }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Solvira.Tools.Source;
 using Solvira.Tools;
 
 namespace Solvira.Device.Platform.Internal.StaticVR

@@ -131,7 +131,7 @@ namespace Solvira.Device.Platform.Internal.StaticVR {
             _lastWakeUpSent = DateTime.Now; // First wake up date is now!
             // The baseline is seeded as the first tick so raw reads return the baseline, not
             // zeros, before any frame arrives. Minus the baseline, that reads as zero weight.
-            smoothingClass.AddTickInformation(GetBaseline()); // Baseline is pushed in the smoothing class 
+            smoothingClass.AddTickInformation(new TickInformation(GetBaseline()) { realTime = DateTime.Now }); // Baseline is pushed in the smoothing class, dated now so it is not dropped as too old
             // Set up thread
             _thread = new System.Threading.Thread(Thread);
             // And start it
@@ -205,13 +205,17 @@ namespace Solvira.Device.Platform.Internal.StaticVR {
             }
 
 
-            // Closing port
-            if (_serialPort != null && _serialPort.IsOpen) {
-                StopDataFlow();
-                _serialPort.DiscardInBuffer();
-                _serialPort.DiscardOutBuffer();
-                _serialPort.Close();
-                _serialPort = null;
+            // Closing port; Close may run at the same time on another thread, hence the lock
+            lock (this) {
+                if (_serialPort != null && _serialPort.IsOpen) {
+                    StopDataFlow();
+                    _serialPort.DiscardInBuffer();
+                    _serialPort.DiscardOutBuffer();
+                    // The stream is closed rather than the port: SerialPort.Close waits for every
+                    // queued write, and on Unix a write queued once the device is gone never ends.
+                    _serialPort.BaseStream.Close();
+                    _serialPort = null;
+                }
             }
             SolviraPackageDebug.Log("Thread closed", "", StaticVR_Manager.Verbose, new string[] { "StaticVR - " + _side });
             _thread = null;
@@ -326,7 +330,8 @@ namespace Solvira.Device.Platform.Internal.StaticVR {
         /// <returns>Board weight</returns>
         private TickInformation ReadDataFlow() {
             // Only one byte is read per call, and the method returns null until a full frame is
-            // done.
+            // done. A lost port gives -1 on Unix instead of an exception.
+            if (_serialPort.BytesToRead < 0) throw new System.IO.IOException("Serial port lost");
             if (_serialPort.BytesToRead > 0) {
                 string hexValue = _serialPort.ReadByte().ToString("X2");
 
@@ -375,15 +380,17 @@ namespace Solvira.Device.Platform.Internal.StaticVR {
         }
 
         internal void Close() {
-            if (_serialPort != null && _serialPort.IsOpen) {
-                if (_dataFlow) {
-                    StopDataFlow();
+            lock (this) {
+                if (_serialPort != null && _serialPort.IsOpen) {
+                    if (_dataFlow) {
+                        StopDataFlow();
+                    }
+                    _serialPort.DiscardInBuffer();
+                    _serialPort.DiscardOutBuffer();
+                    _serialPort.BaseStream.Close();
                 }
-                _serialPort.DiscardInBuffer();
-                _serialPort.DiscardOutBuffer();
-                _serialPort.Close();
+                _serialPort = null;
             }
-            _serialPort = null;
         }
 
         /// <summary>
@@ -594,9 +601,8 @@ namespace Solvira.Device.Platform.Internal.StaticVR {
         public void Close() {
             try {
                 if (_thread != null) {
-                    // When Close runs on this instance's own thread, the abort ends that thread
-                    // here.
-                    _thread.Abort();
+                    // The search loop ends on its next pass once it sees no thread (or a closed
+                    // port).
                     _thread = null;
                 }
             }

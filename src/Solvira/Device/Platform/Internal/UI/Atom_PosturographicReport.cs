@@ -65,6 +65,11 @@ namespace Solvira.Device.Platform.Internal.UI
                 // appended. The data is resampled at 90 Hz.
                 ExportRawData(rawRecord, path.EndsWith(".pdf") ? path.Replace(".pdf", ".csv") : path + ".csv", 90);
             }
+            else
+            {
+                // Nothing is exported, so a pending shutdown can go on.
+                Analysis_Manager.Instance.StopExportation();
+            }
         }
 
         System.Collections.IEnumerator ExportResult(AnalysisResult result, string pdfPath, bool wantsToQuit)
@@ -215,9 +220,9 @@ namespace Solvira.Device.Platform.Internal.UI
                     itemList.Add((interpolatedRecords[i].cameraLocalPosition.y * 1000.0f).ToString("F3"));
                     itemList.Add((interpolatedRecords[i].cameraLocalPosition.z * 1000.0f).ToString("F3"));
 
-                    itemList.Add((interpolatedRecords[i].cameraLocalRotation.eulerAngles.y * 1000.0f).ToString("F1"));
-                    itemList.Add((interpolatedRecords[i].cameraLocalRotation.eulerAngles.z * 1000.0f).ToString("F1"));
-                    itemList.Add((interpolatedRecords[i].cameraLocalRotation.eulerAngles.x * 1000.0f).ToString("F1"));
+                    itemList.Add((interpolatedRecords[i].cameraLocalRotation.eulerAngles.y).ToString("F1"));
+                    itemList.Add((interpolatedRecords[i].cameraLocalRotation.eulerAngles.z).ToString("F1"));
+                    itemList.Add((interpolatedRecords[i].cameraLocalRotation.eulerAngles.x).ToString("F1"));
                     
                     outStuffs.Add(string.Join(separator, itemList));
                 }
@@ -255,7 +260,7 @@ namespace Solvira.Device.Platform.Internal.UI
 
             // Duration in seconds becomes 100 ns ticks. Hours wrap at 24 because Days is not
             // shown.
-            TimeSpan convertedDuration = new TimeSpan((long)Math.Round(result.duration * 10000000.0));
+            TimeSpan convertedDuration = new TimeSpan((long)System.Math.Round(result.duration * 10000000.0));
 
             DataText.text =
                 (string.Format("{0:D2}:{1:D2}:{2:D2}", convertedDuration.Hours, convertedDuration.Minutes, convertedDuration.Seconds)) + "\n\n\n" +

@@ -1,0 +1,8 @@
+namespace Solvira.PatientManager.Settings
+{
+    public enum Language
+    {
+        EN,
+        FR
+    }
+}
