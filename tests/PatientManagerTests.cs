@@ -38,6 +38,8 @@ public class PatientManagerTests : IDisposable
         CommandLine.SetValue(null, _commandLine);
         Console.SetIn(_in);
         GPv3.OnParameterValueChanged = null;
+        LocalSettings.Singleton = null;
+        CommonSettings.Singleton = null;
     }
 
     /// <summary>The program's command line, as the launcher would give it.</summary>

@@ -11,7 +11,7 @@ using Xunit;
 /// <summary>
 /// The parameter UI blocks (issue 9), in a scene over a French data folder written to a temporary folder.
 /// </summary>
-public class UiTests
+public class UiTests : System.IDisposable
 {
     private SliderBlock _tilt;
     private MinMaxSliderBlock _range;
@@ -45,6 +45,12 @@ public class UiTests
         EngineHost.RegisterScene("Ui", Build);
         EngineHost.LoadScene("Ui");
         EngineHost.RunFrames(2);
+    }
+
+    public void Dispose()
+    {
+        LocalSettings.Singleton = null;
+        CommonSettings.Singleton = null;
     }
 
     internal static T Ui<T>(string name, Component parent = null) where T : Component
