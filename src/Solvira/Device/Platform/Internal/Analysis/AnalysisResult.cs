@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace Solvira.Device.Platform.Internal.Analysis
@@ -128,11 +129,7 @@ namespace Solvira.Device.Platform.Internal.Analysis
             }
 
             float extent = 0;
-            foreach (Vector2 point in cop)
-            {
-                extent = Mathf.Max(extent, Mathf.Max(Mathf.Abs(point.x - averageRealCog.x), Mathf.Abs(point.y - averageRealCog.y)));
-            }
-            foreach (Vector2 point in ellipse)
+            foreach (Vector2 point in cop.Concat(ellipse))
             {
                 extent = Mathf.Max(extent, Mathf.Max(Mathf.Abs(point.x - averageRealCog.x), Mathf.Abs(point.y - averageRealCog.y)));
             }
