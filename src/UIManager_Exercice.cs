@@ -348,6 +348,8 @@ public class UIManager_Exercice : MonoBehaviour
         if (dontTriggerEvent == false)
         {
             Debug.Log("Force preset : " + index);
+            // The preset's own direction toggles must not turn the movement into Manual.
+            dontTriggerEvent = true;
             switch (index)
             {
                 case 0:
@@ -372,6 +374,7 @@ public class UIManager_Exercice : MonoBehaviour
                     }
                     break;
             }
+            dontTriggerEvent = false;
         }
         else
         {

@@ -297,6 +297,17 @@ public class UIManager_Menu : MonoBehaviour
             ghost_Usage.value = index;
         }
     }
+    /// <summary>
+    /// Acts only for the toggle being switched on, since a toggle group also reports the one
+    /// switched off.
+    /// </summary>
+    public void SetFlexibleMode(int index)
+    {
+        if (togglesFlexibleMode[index].isOn)
+        {
+            Variables.GetSingleton().flexibleMode = (Variables.FlexibleMode)index;
+        }
+    }
 
     public void SetRandomDurations(bool value)
     {

@@ -96,6 +96,25 @@ public class AnalysisTests : IDisposable
     }
 
     [Fact]
+    public void ARecordingHoldsNoSampleTakenAfterTheQuitWasAsked()
+    {
+        EngineHost.Reset();
+        // The platform's manager comes first, as a persistent one from an earlier scene: it holds
+        // the quit back while it levels the platform.
+        MotionVRTests.ReadyPlatform();
+        Analysis_Manager manager = new GameObject("Analysis").AddComponent<Analysis_Manager>();
+        AnalysisRecord record = null;
+        manager.computedResultCallback = (_, recorded) => record = recorded;
+        manager.StartRecording();
+        EngineHost.RunFor(0.5f);
+
+        DateTime asked = DateTime.Now;
+        Application.Quit();
+        Assert.True(EngineHost.RunUntilQuit(10f));
+        Assert.True(record.recordedData.Last().date <= asked);
+    }
+
+    [Fact]
     public void CancelledDialogWritesNothingAndLetsQuit()
     {
         EngineHost.Reset();

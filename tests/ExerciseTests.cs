@@ -20,7 +20,9 @@ public class ExerciseTests
     /// </summary>
     private static ExerciceManager Session(Variables.Mode mode, float tilt, float sustain, float pause, float angle, params int[] enabled)
     {
-        Variables variables = Add<Variables>("Variables");
+        // A Variables already there, as the menu scene leaves it, keeps its settings.
+        Add<Variables>("Variables");
+        Variables variables = Variables.instance;
         variables.mode = mode;
         variables.tiltAngle = 12;
         variables.tiltDuration = tilt;
@@ -37,6 +39,22 @@ public class ExerciseTests
     private static float Pitch()
     {
         return MotionPlatformDevice.Find().PitchDegrees;
+    }
+
+    /// <summary>
+    /// The simulated plates under the given load, and a StaticVR manager run until they are ready.
+    /// Needs the plates simulator: run under stubs/plates/run-with-plates.
+    /// </summary>
+    private static string Plates(string load)
+    {
+        string control = Environment.GetEnvironmentVariable("PLATES_CONTROL");
+        File.WriteAllText(control, load);
+        Add<StaticVR_Manager>("StaticVR_Manager");
+        for (int i = 0; i < 60 && !StaticVR.IsReady(); i++)
+        {
+            EngineHost.RunFor(0.5f);
+        }
+        return control;
     }
 
     [Fact]
@@ -56,21 +74,12 @@ public class ExerciseTests
         Assert.Equal(0f, Pitch(), 3);
     }
 
-    /// <summary>
-    /// Needs the plates simulator: run under stubs/plates/run-with-plates.
-    /// </summary>
     [Fact]
     public void ScoreCountsOnlyTheTimeTheCoPStaysNearTheCentre()
     {
         EngineHost.Reset();
-        string control = Environment.GetEnvironmentVariable("PLATES_CONTROL");
         const string centred = "L 8.75 8.75 8.75 8.75\nR 8.75 8.75 8.75 8.75\n";
-        File.WriteAllText(control, centred);
-        Add<StaticVR_Manager>("StaticVR_Manager");
-        for (int i = 0; i < 60 && !StaticVR.IsReady(); i++)
-        {
-            EngineHost.RunFor(0.5f);
-        }
+        string control = Plates(centred);
         ExerciceManager exercice = Session(Variables.Mode.Flexible, 1, 1, 1, -1);
 
         EngineHost.RunFor(2f);
@@ -82,6 +91,26 @@ public class ExerciseTests
         Assert.InRange(exercice.GetScore(), 30f, 80f);
         Assert.Equal(12f * StaticVR_Manager.GetFlexibleModeCoP().y, Pitch(), 1);
         Assert.True(Pitch() > 6f);
+    }
+
+    [Fact]
+    public void FlexibleModeClickedInTheMenuShapesTheImpulsionFollow()
+    {
+        EngineHost.Reset();
+        UIManager_Menu menu = MenuTests.Menu();
+        menu.togglesFlexibleMode[(int)Variables.FlexibleMode.Anteroposterior].isOn = true;
+        EngineHost.RunFrames(2);
+        Assert.Equal(Variables.FlexibleMode.Anteroposterior, Variables.instance.flexibleMode);
+
+        // Right foot heavier and leaning forward: the impulse's follow phase keeps only the
+        // forward lean.
+        Plates("L 5 5 5 5\nR 5 5 15 15\n");
+        Variables.instance.impulsionDuration = 5;
+        Session(Variables.Mode.Impulsion, 1, 1, 1, -1, 0);
+        EngineHost.RunFor(2f);
+        Assert.True(Pitch() > 1f);
+        Assert.Equal(0.9f * 12f * StaticVR_Manager.GetFlexibleModeCoP().y, Pitch(), 1);
+        Assert.Equal(0f, MotionPlatformDevice.Find().RollDegrees, 3);
     }
 
     [Fact]
@@ -168,11 +197,17 @@ public class ExerciseTests
             int index = i;
             screen.togglesMovement[i].onValueChanged.AddListener(on => { if (on) screen.SetMovement(index); });
         }
+        for (int i = 0; i < 10; i++)
+        {
+            int index = i;
+            screen.toggleDirections[i].onValueChanged.AddListener(_ => screen.SetDirectionEnabled(index));
+        }
         EngineHost.RunFrames(2);
 
         screen.togglesMovement[(int)Variables.Movements.Axis].isOn = true;
         EngineHost.RunFrames(2);
         bool[] axes = { true, false, true, false, true, false, true, false, false, false };
+        Assert.Equal(Variables.Movements.Axis, Variables.instance.movements);
         Assert.Equal(axes, Variables.instance.directions.Select(d => d.enabled));
         Assert.Equal(axes, screen.toggleDirections.Select(t => t.isOn));
         // The session picks its next direction among those, and the preview shows it.

@@ -32,7 +32,7 @@ public class MenuTests
         return range;
     }
 
-    private static UIManager_Menu Menu()
+    internal static UIManager_Menu Menu()
     {
         UIManager_Menu menu = null;
         EngineHost.RegisterScene("Menu", () =>
@@ -47,7 +47,7 @@ public class MenuTests
             menu.togglesMode = Toggles(3, menu.SetMode);
             menu.togglesMovement = Toggles(4, menu.SetMovement);
             menu.togglesUsage = Toggles(2, menu.SetUsage);
-            menu.togglesFlexibleMode = Toggles(4, _ => { });
+            menu.togglesFlexibleMode = Toggles(4, menu.SetFlexibleMode);
             FillPlaceHoldersWithSlider tilt = Ui<FillPlaceHoldersWithSlider>("tilt");
             tilt.placeholders = new[] { Ui<Text>("placeholder", tilt) };
             menu.sliderTiltAngle = tilt.GetComponent<SolviraDevelopment.Parameters.SliderBlock>();

@@ -40,6 +40,7 @@ public class PatientManagerTests : IDisposable
         GPv3.OnParameterValueChanged = null;
         LocalSettings.Singleton = null;
         CommonSettings.Singleton = null;
+        DeviceSettings.Singleton = null;
     }
 
     /// <summary>The program's command line, as the launcher would give it.</summary>
@@ -97,6 +98,18 @@ public class PatientManagerTests : IDisposable
         Assert.True(FileLoader.ImportLocalSettings());
         Assert.Equal(Data, LocalSettings.Singleton.paths.solviraData);
         Assert.Equal(Data, Solvira.Tools.Projects.GetProject().BuildData.AbsoluteSolviraDataPath);
+    }
+
+    [Fact]
+    public void ASettingsFileLackingAMemberIsReadAndWrittenBackComplete()
+    {
+        string path = Path.Combine(_local, "devices.settings");
+        Directory.CreateDirectory(_local);
+        File.WriteAllText(path, Encryption.Encrypt("{\"forcePlateDevice\":1,\"staticVRDetected\":true}"));
+
+        Assert.True(FileLoader.ImportDeviceSettings());
+        Assert.Equal((ForcePlateDevice.KFORCE_PLATES_V3, true), (DeviceSettings.Singleton.forcePlateDevice, DeviceSettings.Singleton.staticVRDetected));
+        Assert.Contains("\"KFORCE\"", Encryption.Decrypt(File.ReadAllText(path)));
     }
 
     [Fact]
@@ -167,15 +180,14 @@ public class PatientManagerTests : IDisposable
     {
         using StreamWriter launcher = Link();
         Start(quitManager: true);
-        bool beforeQuit = false;
-        QuitManager.Instance.OnBeforeQuit.AddListener(() => beforeQuit = true);
+        float elapsedBeforeQuit = 0;
+        QuitManager.Instance.OnBeforeQuit.AddListener(() => elapsedBeforeQuit = QuitManager.ElapsedTime);
 
         launcher.WriteLine("{\"SESSION_DURATION\": 2}");
         Assert.True(EngineHost.RunUntilQuit(4));
 
         Assert.Equal(2, GPv3.GetParameter<int>("SESSION_DURATION"));
-        Assert.True(beforeQuit);
-        Assert.InRange(QuitManager.ElapsedTime, 2f, 2.5f);
+        Assert.InRange(elapsedBeforeQuit, 2f, 2.5f);
     }
 
     [Fact]

@@ -163,6 +163,21 @@ public class StaticVRTests
     }
 
     [Fact]
+    public void QuitWithAPlateLostClosesTheOtherPlateAndTheProgramEnds()
+    {
+        LoadScene();
+        RunUntilRunning();
+        ForcePlateDevice_KFORCEPlates device = ForcePlateDevice_KFORCEPlates.Current;
+        Plates("L off", "R 10 10 10 10");
+        RunUntil(StaticVR_Manager.State.ConnectionLost);
+        Assert.NotNull(device.GetRightPlatform());
+
+        Application.Quit();
+        Assert.True(EngineHost.RunUntilQuit(5f));
+        Assert.Null(device.GetRightPlatform());
+    }
+
+    [Fact]
     public void FeedbackPanelShowsWeightAndCursorsAndSettingsSetTheSensitivity()
     {
         // Left foot leaning right, right foot leaning forward.

@@ -34,7 +34,7 @@ public class UiTests : System.IDisposable
               "MAX": {"type": "int", "min": 0, "max": 10, "step": 1, "unit": "s"},
               "SOUND": {"type": "bool"}, "LEVEL": {"type": "int", "options": {"easy": "", "hard": ""}} }
             """));
-        File.WriteAllText(data + "/results.json", Encryption.Encrypt("""{ "SCORE": { "type": "float", "default": 0, "unit": " pts" } }"""));
+        File.WriteAllText(data + "/results.json", Encryption.Encrypt("""{ "SCORE": { "type": "float", "default": 0, "value": 2, "unit": " pts" } }"""));
         File.WriteAllText(data + "/translations/fr.js", Encryption.Encrypt("""
             var translations = { TILT: "Inclinaison", MIN: "Durée", SOUND: "Son", LEVEL: "Niveau",
                 easy: "Facile", hard: "Difficile", SCORE: "Score", go: "Valider" }
@@ -145,9 +145,10 @@ public class UiTests : System.IDisposable
     [Fact]
     public void ResultButtonAndLocalizationShowTheirTexts()
     {
-        // The default read from results.json is shown before any result is set.
-        Assert.Equal(new[] { "Score", "0.0 pts" }, Texts(_score));
+        // The value stored in results.json is shown before any result is set.
+        Assert.Equal(new[] { "Score", "2.0 pts" }, Texts(_score));
         GPv3.SetResult("SCORE", 12.34f);
+        Assert.Equal((12.34f, 12.34f), (GPv3.GetResult<float>("SCORE"), GPv3.GetResultTuples()["SCORE"]));
         int clicks = 0;
         _button.OnClick.AddListener(() => clicks++);
         _button.GetComponentInChildren<Button>().onClick.Invoke();

@@ -1,5 +1,6 @@
 // Stand-in for the native file dialog of the StandaloneFileBrowser package (SFB): the dialog asks for the path on the console.
 using System;
+using System.IO;
 
 namespace SFB
 {
@@ -19,13 +20,13 @@ namespace SFB
     }
 
     /// <summary>
-    /// Prints the title and reads the path from standard input. An empty answer, or the end of
-    /// the input, is a cancel.
+    /// Prints the title and reads the path from standard input; as a real dialog, it returns the
+    /// full path. An empty answer, or the end of the input, is a cancel.
     /// </summary>
     public static class StandaloneFileBrowser
     {
         /// <summary>
-        /// Returns the typed path, or an empty array when cancelled.
+        /// Returns the chosen path, or an empty array when cancelled.
         /// </summary>
         public static string[] OpenFilePanel(string title, string directory, string extension, bool multiselect)
         {
@@ -34,7 +35,7 @@ namespace SFB
         }
 
         /// <summary>
-        /// Returns the typed path, or "" when cancelled.
+        /// Returns the chosen path, or "" when cancelled.
         /// </summary>
         public static string SaveFilePanel(string title, string directory, string defaultName, string extension)
         {
@@ -49,7 +50,8 @@ namespace SFB
         private static string Ask(string title)
         {
             Console.WriteLine(title);
-            return Console.ReadLine()?.Trim() ?? "";
+            string path = Console.ReadLine()?.Trim() ?? "";
+            return path == "" ? "" : Path.GetFullPath(path);
         }
     }
 }

@@ -17,7 +17,7 @@
 //   Input.SetKey(key, down), Input.SetAxis(name, value)  seen by GetKey/GetAxis at once; the
 //                                          next frame sees the press or release (GetKeyDown/GetKeyUp).
 // Outside a scene build, AddComponent runs Awake/OnEnable at once. Once the application has quit,
-// frames no longer run until Reset; the objects stay for inspection.
+// every object has been destroyed (OnDisable/OnDestroy run) and frames no longer run until Reset.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -122,13 +122,7 @@ namespace UnityEngine
 
         public static void Reset()
         {
-            foreach (GameObject go in LiveObjects())
-            {
-                if (go.transform.parent == null)
-                {
-                    DestroyNow(go);
-                }
-            }
+            DestroyAll();
             _objects.Clear();
             _destroyQueue.Clear();
             _coroutines.Clear();
@@ -226,6 +220,18 @@ namespace UnityEngine
                     {
                         Send(behaviour, "OnApplicationQuit");
                     }
+                }
+                DestroyAll();
+            }
+        }
+
+        private static void DestroyAll()
+        {
+            foreach (GameObject go in LiveObjects())
+            {
+                if (go.transform.parent == null)
+                {
+                    DestroyNow(go);
                 }
             }
         }
@@ -605,7 +611,7 @@ namespace UnityEngine
 
         /// <summary>
         /// Asks each wantsToQuit handler in turn; when none refuses, OnApplicationQuit runs on all
-        /// scripts at the end of the frame and the player loop ends.
+        /// scripts at the end of the frame, every object is destroyed and the player loop ends.
         /// </summary>
         public static void Quit()
         {

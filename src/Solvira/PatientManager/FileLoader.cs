@@ -681,7 +681,7 @@ namespace Solvira.PatientManager
             {
                 JsonObjectContract contract = base.CreateObjectContract(objectType);
 
-                if (contract.ItemRequired == Required.Default)
+                if ((contract.ItemRequired ?? Required.Default) == Required.Default)
                 {
                     contract.ItemRequired = Required.Always;
                 }

@@ -273,8 +273,6 @@ namespace Solvira.PatientManager
             if (value == null && (!IsNullable<T>()))
                 throw new System.NullReferenceException("" + $"Value extracted from {key} is NULL and can't be converted to {wantedType}");
 
-            // SetResultAsObject writes @default and not value, so for a result that has been
-            // assigned a value, GetResult keeps reading the old _value.
             SetResultAsObject(key, value);
             if (GPv3.OnResultValueChanged != null)
                 OnResultValueChanged(key);
@@ -520,9 +518,7 @@ namespace Solvira.PatientManager
         {
             Initialize();
 
-            // Results are reported from @default, which is the field the setters write, and not
-            // from value.
-            var list = s_result.ToList().Select(x => new KeyValuePair<string, object>(x.Key, x.Value.@default));
+            var list = s_result.ToList().Select(x => new KeyValuePair<string, object>(x.Key, x.Value.value));
             Dictionary<string, object> dict = new Dictionary<string, object>();
             foreach (var item in list)
             {
@@ -546,6 +542,7 @@ namespace Solvira.PatientManager
                 // If a file fails to load, the previous table stays in place and initialization
                 // still counts as done.
                 LoadParametersFromFile();
+                CheckCommonParameters();
                 LoadResultsFromFile();
                 LoadTranslation();
                 s_isInitialized = true;
@@ -670,9 +667,9 @@ namespace Solvira.PatientManager
 
             var result = s_result[resultKey];
 
-            if (result.@default != value)
+            if (result.value != value)
             {
-                result.@default = value;
+                result.value = value;
                 if (GPv3.OnResultValueChanged != null)
                     OnResultValueChanged(resultKey);
             }

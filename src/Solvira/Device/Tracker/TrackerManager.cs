@@ -98,9 +98,7 @@ namespace Solvira.Device.Tracker
 
         private void Start()
         {
-            // This checks the backing field, which nothing fills before this point, so the warning
-            // can show even when a play area exists.
-            if (_trackerContainer == null)
+            if (TrackerContainer == null)
             {
                 SolviraPackageDebug.LogWarning("Can't find the CameraRig", "Trackers will be created under the scene's root.", Verbose, nameof(TrackerManager));
             }

@@ -6,7 +6,6 @@ namespace Solvira.PatientManager.Settings
     public enum Units
     {
         Custom,
-        Mass_kg,
-        Time_s
+        Mass_kg
     }
 }

@@ -5,9 +5,9 @@ namespace Solvira.Device.Platform.Internal.Analysis
 {
     /// <summary>
     /// Records, frame by frame, the CoP, the modifiers sent to the platform and the head camera's
-    /// local pose between StartRecording and StopRecording, then hands the computed result and the
-    /// record to computedResultCallback. A quit asked while a report is exported is refused and
-    /// left pending until the exporter quits.
+    /// local pose between StartRecording and StopRecording or a quit asked, then hands the computed
+    /// result and the record to computedResultCallback. A quit asked while a report is exported is
+    /// refused and left pending until the exporter quits.
     /// </summary>
     public class Analysis_Manager : PersistentSingleton<Analysis_Manager>
     {
@@ -57,7 +57,7 @@ namespace Solvira.Device.Platform.Internal.Analysis
 
         private void Update()
         {
-            if (_record == null)
+            if (_record == null || StaticVR_Manager.IsShutdownInProgress() || MotionVR_Manager.IsShutdownInProgress())
             {
                 return;
             }
