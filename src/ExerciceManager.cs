@@ -45,6 +45,7 @@ public class ExerciceManager : MonoBehaviour
 
     public LogicalModifiers currentPlatformPosition;
 
+    private float previousLockedAngle;
     private float currentLockedAngle;
     private float nextLockedAngle;
     private float lockedTiltDuration;
@@ -181,6 +182,7 @@ public class ExerciceManager : MonoBehaviour
             // the locked angles belong to the new current and next.
             time = time - GetTiltModeTotalTime();
             previousPosition = currentPosition;
+            previousLockedAngle = currentLockedAngle;
             currentPosition = nextPosition;
             nextPosition = GetNextPosition(currentPosition);
             ResetStoredValues();
@@ -215,6 +217,9 @@ public class ExerciceManager : MonoBehaviour
         if (time >= GetImpulsionModeTotalTime())
         {
             time = time - GetImpulsionModeTotalTime();
+            // The new cycle ramps from where the last one ended, fully tilted to its direction.
+            previousPosition = currentPosition;
+            previousLockedAngle = currentLockedAngle;
             currentPosition = nextPosition;
             nextPosition = GetNextPosition(currentPosition);
             ResetStoredValues();
@@ -270,8 +275,8 @@ public class ExerciceManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Only Idle, current and next can be resolved, because only their angles are locked. Any other
-    /// position throws. If current equals next, the current angle is used.
+    /// Only Idle, current, previous and next can be resolved, because only their angles are locked.
+    /// Any other position throws. The first match wins: current, then previous, then next.
     /// </summary>
     private Vector3 GetPlatformPosition(Position p)
     {
@@ -281,13 +286,17 @@ public class ExerciceManager : MonoBehaviour
         {
             angle = currentLockedAngle;
         }
+        else if (p == previousPosition)
+        {
+            angle = previousLockedAngle;
+        }
         else if (p == nextPosition)
         {
             angle = nextLockedAngle;
         }
         else
         {
-            throw new KeyNotFoundException("GetPlatformPosition expects the position to be the current, the next or idle position");
+            throw new KeyNotFoundException("GetPlatformPosition expects the position to be the current, the next, the previous or idle position");
         }
         // The locked angle scales the unit direction. For example, 12° or more gives full
         // magnitude.

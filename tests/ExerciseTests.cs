@@ -114,6 +114,18 @@ public class ExerciseTests
     }
 
     [Fact]
+    public void ImpulsionCycleRampsFromTheTiltTheLastOneEndedOn()
+    {
+        EngineHost.Reset();
+        // No plates: the CoP is zero. Front, Right and Rear, each a full 12° tilt.
+        Add<Variables>("Variables").impulsionDuration = 2;
+        Session(Variables.Mode.Impulsion, 1, 1, 1, -1, 0, 2, 4);
+        EngineHost.RunFor(2.1f);
+        MotionPlatformDevice platform = MotionPlatformDevice.Find();
+        Assert.InRange(Mathf.Abs(platform.PitchDegrees) + Mathf.Abs(platform.RollDegrees), 7f, 12f);
+    }
+
+    [Fact]
     public void LimitedSessionEndsOnItsTimer()
     {
         EngineHost.Reset();
