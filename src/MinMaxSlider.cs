@@ -116,7 +116,10 @@ public class MinMaxSlider : MonoBehaviour
         }
         else
         {
-            OnValueChanged.Invoke(sliderMin.value, sliderMax.value);
+            // The cache follows the sliders, so SetValueMin and SetValueMax report them too.
+            _min = sliderMin.value;
+            _max = sliderMax.value;
+            OnValueChanged.Invoke(_min, _max);
         }
     }
 

@@ -107,6 +107,11 @@ public class MenuTests
         EngineHost.RunFrames(2);
         Assert.Equal((9f, 10f), (variables.tiltDuration, variables.tiltDurationMax));
         Assert.Equal("9.00s - 10.00s", range.label.text);
+
+        // Overridden, the range reports the sliders as they are.
+        range.overrided = true;
+        range.sliderMax.value = 6;
+        Assert.Equal((9f, 6f), (variables.tiltDuration, variables.tiltDurationMax));
     }
 
     [Fact]
