@@ -39,7 +39,7 @@ public class Sphere : MonoBehaviour {
         Vector2 nextPosition = cop;
         // The blend weight is the CoP magnitude. At 0 the target is minus the position, which
         // pulls the ball back toward the centre. At 1 or more the target is the CoP itself.
-        currentForce = Vector2.Lerp(-currentPosition, nextPosition, Mathf.Clamp01(nextPosition.magnitude)) * speed / Time.deltaTime;
+        currentForce = Vector2.Lerp(-currentPosition, nextPosition, Mathf.Clamp01(nextPosition.magnitude)) * speed * Time.deltaTime;
         Vector2 elapsedDistance = SphereMovements(currentForce);
 
         RotateSphere(elapsedDistance);
@@ -70,7 +70,8 @@ public class Sphere : MonoBehaviour {
     {
         Vector2 movement = Vector2.zero;
 
-        // A zero deltaTime makes the force computed in Update non-finite, so movement is skipped.
+        // A zero deltaTime, as when time is paused, skips the movement, so the momentum neither
+        // moves the ball nor decays.
         if (Time.deltaTime > 0)
         {
 

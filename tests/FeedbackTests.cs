@@ -73,8 +73,8 @@ public class FeedbackTests
             sphere.transform.localPosition = new Vector3(0.3f, 0f, 0f);
         });
 
-        // Without plates the CoP is zero: the ball is pulled back hard toward the centre and
-        // overshoots to the rim.
+        // Without plates the CoP is zero: the ball rolls back toward the centre, a little each
+        // frame, and never out toward the rim.
         EngineHost.LoadScene("Sphere");
         float farthest = 0f;
         for (int i = 0; i < 20; i++)
@@ -84,7 +84,8 @@ public class FeedbackTests
             farthest = Mathf.Max(farthest, new Vector2(position.x, position.z).magnitude);
         }
 
-        Assert.InRange(farthest, 0.49f, sphere.spaceRadius - sphere.sphereRadius + 1e-4f);
+        Assert.InRange(farthest, 0f, 0.3f + 1e-4f);
+        Assert.True(sphere.transform.localPosition.x < 0.299f);
     }
 
     [Fact]
