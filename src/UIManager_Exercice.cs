@@ -141,10 +141,6 @@ public class UIManager_Exercice : MonoBehaviour
             // the scene does not reload every frame.
             exerciceMode.value = (int)Variables.GetSingleton().mode;
 
-            // The flag covers only the direction toggles and the mode; the movement toggles set
-            // below can still raise SetMovement with the flag off.
-            dontTriggerEvent = false;
-
             for (int i = 0; i < valuesDirections.Length; ++i)
             {
                 // A field is not rewritten while focused, so typing is not overwritten every
@@ -167,7 +163,10 @@ public class UIManager_Exercice : MonoBehaviour
                 }
             }
 
+            // The flag also covers the movement toggles, so showing the stored movement applies no
+            // direction preset over the saved directions.
             togglesMovement[(int)Variables.GetSingleton().movements].isOn = true;
+            dontTriggerEvent = false;
             togglesUsage[(int)Variables.GetSingleton().usage].isOn = true;
 
             sliderTiltAngle.SetValue(Variables.GetSingleton().tiltAngle);

@@ -225,6 +225,12 @@ public class ExerciseTests
         // The session picks its next direction among those, and the preview shows it.
         Assert.Contains(exercice.currentPosition, new[] { ExerciceManager.Position.Front, ExerciceManager.Position.Right, ExerciceManager.Position.Rear, ExerciceManager.Position.Left });
         Assert.True(screen.showRoom_current.DirectionnalArrows[(int)exercice.currentPosition].activeSelf);
+
+        // A movement stored elsewhere is only shown: its preset does not replace the directions.
+        Variables.instance.movements = Variables.Movements.Tilt;
+        EngineHost.RunFrames(2);
+        Assert.True(screen.togglesMovement[(int)Variables.Movements.Tilt].isOn);
+        Assert.Equal(axes, Variables.instance.directions.Select(d => d.enabled));
     }
 
     private static T[] Many<T>(int count) where T : Component
