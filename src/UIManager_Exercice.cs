@@ -148,9 +148,9 @@ public class UIManager_Exercice : MonoBehaviour
                 if (valuesDirections[i].isFocused == false)
                 {
                     // Unset angles are stored as -1 and clamp to 0, which shows as an empty field.
-                    // Angles are capped to tiltAngle here, including indices 8 and up, which
-                    // SetDirectionValue caps at 7.5 instead.
-                    float value = Mathf.Clamp(Variables.GetSingleton().directions[i].angle, 0, Variables.GetSingleton().tiltAngle);
+                    // Angles are capped as SetDirectionValue caps them: indices 0 to 7 at
+                    // tiltAngle, 8 and up at 7.5.
+                    float value = Mathf.Clamp(Variables.GetSingleton().directions[i].angle, 0, i < 8 ? Variables.GetSingleton().tiltAngle : 7.5f);
                     if (value == 0)
                     {
                         valuesDirections[i].text = "";

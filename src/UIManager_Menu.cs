@@ -110,7 +110,9 @@ public class UIManager_Menu : MonoBehaviour
                 // (-1) show as empty.
                 if(valuesDirections[i].isFocused == false)
                 {
-                    float value = Mathf.Clamp( Variables.GetSingleton().directions[i].angle , 0 , Variables.GetSingleton().tiltAngle);
+                    // Capped as SetDirectionValue caps them: 0 to 7 at the tilt angle, 8 and up
+                    // at 7.5.
+                    float value = Mathf.Clamp( Variables.GetSingleton().directions[i].angle , 0 , i < 8 ? Variables.GetSingleton().tiltAngle : 7.5f);
                     if (value == 0)
                     {
                         valuesDirections[i].text = "";

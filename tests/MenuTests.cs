@@ -91,6 +91,12 @@ public class MenuTests
         menu.SetDirectionValue(4);
         Assert.Equal(("", -1f), (menu.valuesDirections[4].text, variables.directions[4].angle));
 
+        // Directions 8 and up show and keep up to 7.5, above the 7° tilt angle.
+        variables.directions[8].angle = 7.5f;
+        EngineHost.RunFrames(1);
+        menu.SetDirectionValue(8);
+        Assert.Equal(("7.5", 7.5f), (menu.valuesDirections[8].text, variables.directions[8].angle));
+
         menu.SetSessionDuration("5000");
         Assert.Equal(3600, variables.sessionDuration);
 
