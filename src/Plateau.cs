@@ -51,7 +51,7 @@ public class Plateau : MonoBehaviour
         }
         if(useRawInputs)
         {
-            modifier = new Vector2(Input.GetAxis("Horizontal"), Input.GetAxis("Vertical"));
+            modifier = new Vector2(Input.GetAxisRaw("Horizontal"), Input.GetAxisRaw("Vertical"));
         }
         // Each axis of the offset is clamped to [-1, 1] independently, so a diagonal can reach a
         // length of about 1.41.

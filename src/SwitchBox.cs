@@ -75,7 +75,7 @@ public class SwitchBox : MonoBehaviour
     IEnumerator MoveFeedBack(int value)
     {
         // Maps the index into 0..1. With 3 options, index 1 gives 0.5 and index 2 gives 1.
-        yield return MoveFeedBack(optionCount <= 0 ? 0 : (float)value / (optionCount - 1));
+        yield return MoveFeedBack(optionCount <= 1 ? 0 : (float)value / (optionCount - 1));
     }
 
     IEnumerator MoveFeedBack(float toDelta)
@@ -108,7 +108,7 @@ public class SwitchBox : MonoBehaviour
 
     void SetValueFeedbackEditor()
     {
-        delta = optionCount <= 0 ? 0 : (float)_value / (optionCount - 1);
+        delta = optionCount <= 1 ? 0 : (float)_value / (optionCount - 1);
         SetValueFeedback(delta);
         previousValue = _value;
     }

@@ -657,6 +657,11 @@ namespace UnityEngine
         public static float GetAxis(string axisName) => _axes.TryGetValue(axisName, out float value) ? value : 0f;
 
         /// <summary>
+        /// The axis without smoothing; the host's values are never smoothed, so it equals GetAxis.
+        /// </summary>
+        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
+
+        /// <summary>
         /// Host side: presses or releases a key.
         /// </summary>
         public static void SetKey(KeyCode key, bool down)
