@@ -163,6 +163,35 @@ public class StaticVRTests
     }
 
     [Fact]
+    public void QuitIsAllowedBeforeActivateAndClosureEndsWithoutADevice()
+    {
+        Assert.Null(StaticVR_Manager.CurrentForcePlateDevice);
+        Assert.True(new ForcePlateDevice_KFORCEPlates().QuitAllowed());
+
+        StaticVRState_Closure closure = new StaticVRState_Closure();
+        closure.Enter();
+        closure.Exit();
+    }
+
+    [Fact]
+    public void InitializeAgainClosesThePlatesAndFindsThemAgain()
+    {
+        LoadScene();
+        RunUntilRunning();
+        ForcePlateDevice_KFORCEPlates device = ForcePlateDevice_KFORCEPlates.Current;
+        KFORCEPlate left = device.GetLeftPlatform();
+        KFORCEPlate right = device.GetRightPlatform();
+
+        device.Initialize();
+        Assert.Null(left.GetSerialPort());
+        Assert.Null(right.GetSerialPort());
+
+        RunUntil(StaticVR_Manager.State.ConnectionLost);
+        RunUntilRunning();
+        Assert.Equal(80f, StaticVR.GetWeight(), 2);
+    }
+
+    [Fact]
     public void QuitWithAPlateLostClosesTheOtherPlateAndTheProgramEnds()
     {
         LoadScene();

@@ -85,6 +85,31 @@ public class TrackerTests
     }
 
     [Fact]
+    public void AnotherTrackerAtAFreedIndexIsRegisteredAndTheFirstGetsANewObject()
+    {
+        EngineHost.Reset();
+        SteamVRHost.Reset();
+        LoadScene();
+        List<GameObject> created = new List<GameObject>();
+        _manager.NewTrackerConnected.AddListener(created.Add);
+        AddTracker(1, "LHR-1");
+        SteamVRHost.Connect(1);
+        SteamVRHost.Disconnect(1);
+
+        AddTracker(1, "LHR-2");
+        SteamVRHost.Connect(1);
+        Assert.Equal(2, created.Count);
+        Assert.Equal(1, TrackerManager.Count);
+        Assert.Same(created[1].transform, TrackerManager.GetTracker(0));
+
+        // The first tracker back elsewhere no longer finds an entry at index 1.
+        AddTracker(5, "LHR-1");
+        SteamVRHost.Connect(5);
+        Assert.Equal(3, created.Count);
+        Assert.Equal(2, TrackerManager.Count);
+    }
+
+    [Fact]
     public void TrackerWithIndexOneFollowsTheSecondConnectedTracker()
     {
         EngineHost.Reset();

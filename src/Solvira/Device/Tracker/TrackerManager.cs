@@ -46,7 +46,7 @@ namespace Solvira.Device.Tracker
 
         /// <summary>
         /// Keyed by OpenVR device index. Disconnected trackers stay in the dictionary with
-        /// Connected set to false.
+        /// Connected set to false, until another tracker connects at their index.
         /// </summary>
         private Dictionary<uint, TrackerInfo> _trackers = new Dictionary<uint, TrackerInfo>();
 
@@ -239,8 +239,8 @@ namespace Solvira.Device.Tracker
                 {
                     info = _trackers[uSerialIndex];
                     info.Representation.SetActive(true);
-                    // Must run before the add below, otherwise Add throws when the tracker comes
-                    // back at the same index.
+                    // Must run before the entry is set below, so the tracker does not stay at its
+                    // old index as well.
                     _trackers.Remove(_serialNumberToIndex[serial]);
                     _serialNumberToIndex.Remove(serial);
 
@@ -266,7 +266,13 @@ namespace Solvira.Device.Tracker
                 // a different one on reconnect.
                 info.TrackedObjectComponent.SetDeviceIndex(steamVRIndex);
                 info.Connected = true;
-                _trackers.Add(index, info);
+                // Another tracker that left this index gives it up, so its serial no longer
+                // points here.
+                if (_trackers.TryGetValue(index, out TrackerInfo previous))
+                {
+                    _serialNumberToIndex.Remove(previous.SerialNumber);
+                }
+                _trackers[index] = info;
                 _serialNumberToIndex.Add(info.SerialNumber, index);
 
                 eventToInvoke.Invoke(info.Representation);

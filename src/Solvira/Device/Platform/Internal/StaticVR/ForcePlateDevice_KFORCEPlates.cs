@@ -54,10 +54,10 @@ namespace Solvira.Device.Platform.Internal.StaticVR
             // 10 becomes 13.40599 with the default coefficient.
             coefficient = Projects.GetProject()?.PackageData?.staticVR_staticVRSettings?.coefficent ?? new Vector2(1.340599f, 1.512605f);
 
-            // Clearing the plates here leaves the state machine to find them again; any plate
-            // still open is not closed at this point.
-            _leftPlatform = null;
-            _rightPlatform = null;
+            // Closing the plates here leaves the state machine to find them again, so no port is
+            // left open without its plate.
+            CloseLeftPlatform();
+            CloseRightPlatform();
         }
 
         public override void Update()
@@ -465,7 +465,7 @@ namespace Solvira.Device.Platform.Internal.StaticVR
         {
             // Quitting is blocked while the machine runs with the manager present; the caller is
             // expected to retry after the Closure state releases the ports.
-            if (_stateMachine.IsRunning() && StaticVR_Manager.IsFound())
+            if (_stateMachine != null && _stateMachine.IsRunning() && StaticVR_Manager.IsFound())
             {
                 SolviraPackageDebug.Log(
                     "Blocked closure",

@@ -59,8 +59,8 @@ namespace Solvira.Device.Platform.Internal.StaticVR
                 "",
                 StaticVR_Manager.Verbose,
                 new[] { "StaticVR" });
-            (StaticVR_Manager.CurrentForcePlateDevice as ForcePlateDevice_KFORCEPlates).CloseLeftPlatform();
-            (StaticVR_Manager.CurrentForcePlateDevice as ForcePlateDevice_KFORCEPlates).CloseRightPlatform();
+            (StaticVR_Manager.CurrentForcePlateDevice as ForcePlateDevice_KFORCEPlates)?.CloseLeftPlatform();
+            (StaticVR_Manager.CurrentForcePlateDevice as ForcePlateDevice_KFORCEPlates)?.CloseRightPlatform();
             base.Exit();
         }
 
