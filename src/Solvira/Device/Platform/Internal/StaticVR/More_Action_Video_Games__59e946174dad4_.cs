@@ -851,7 +851,7 @@ namespace Solvira.Device.Platform.Internal.StaticVR {
             DateTime date2 = tickInformation2.GetDate();
             // InverseLerp clamps to 0..1; e.g. dates at 0 ms and 10 ms with a target at 4 ms give
             // 0.4.
-            float delta = Mathf.InverseLerp(date1.Ticks, date2.Ticks, dateWithLatency.Ticks);
+            float delta = Mathf.InverseLerp(0f, (date2 - date1).Ticks, (dateWithLatency - date1).Ticks);
             return Lerp(tickInformation1, tickInformation2, delta);
         }
     }

@@ -63,7 +63,7 @@ namespace Solvira.Device.Platform.Internal.UI
 
                 // The CSV shares the PDF's name; ".pdf" is swapped for ".csv", or ".csv" is
                 // appended. The data is resampled at 90 Hz.
-                ExportRawData(rawRecord, path.EndsWith(".pdf") ? path.Replace(".pdf", ".csv") : path + ".csv", 90);
+                ExportRawData(rawRecord, path.EndsWith(".pdf") ? Path.ChangeExtension(path, ".csv") : path + ".csv", 90);
             }
             else
             {
@@ -100,6 +100,10 @@ namespace Solvira.Device.Platform.Internal.UI
             }).ToArray();
 
             document.createPDF(pdfPath);
+            foreach (Texture2D image in images)
+            {
+                Destroy(image);
+            }
 
             foreach (var cameras in reportCameras)
             {
