@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Threading;
 using Solvira.Device.Platform;
 using Solvira.Device.Platform.Internal;
 using Solvira.PatientManager.Settings;
@@ -94,18 +93,22 @@ public class FeedbackTests
         EngineHost.Reset();
         UnblockingInput input = new UnblockingInput();
 
-        // Each query in a later tick polls again; a pause makes sure the tick has changed.
+        // The first query of a frame polls again; queries within the frame, modifier checks
+        // included, read the same poll.
         Input.SetKey(KeyCode.Space, true);
-        Thread.Sleep(1);
+        EngineHost.RunFrames(1);
         Assert.True(input.GetKeyDown(KeyCode.Space));
-        Thread.Sleep(1);
+        Assert.False(input.IsControlPressed());
+        Assert.True(input.GetKeyDown(KeyCode.Space));
+        EngineHost.RunFrames(1);
         Assert.False(input.GetKeyDown(KeyCode.Space));
         Assert.True(input.GetKey(KeyCode.Space));
 
         Input.SetKey(KeyCode.Space, false);
-        Thread.Sleep(1);
+        EngineHost.RunFrames(1);
         Assert.True(input.GetKeyUp(KeyCode.Space));
-        Thread.Sleep(1);
+        Assert.True(input.GetKeyUp(KeyCode.Space));
+        EngineHost.RunFrames(1);
         Assert.False(input.GetKeyUp(KeyCode.Space));
         Assert.False(input.GetKey(KeyCode.Space));
     }

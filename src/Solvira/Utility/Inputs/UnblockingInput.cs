@@ -7,35 +7,34 @@ namespace Solvira.Utility.Inputs
 {
     /// <summary>
     /// Polls every KeyCode itself instead of relying on Unity's per-frame key events, and compares
-    /// the result with the previous poll.
+    /// the result with the poll of the previous frame.
     /// </summary>
     public class UnblockingInput
     {
-        static int s_keycodeCount;
+        static KeyCode[] s_keycodes;
 
         List<KeyCode> s_pressed = new List<KeyCode>();
         List<KeyCode> s_pressedPrevious = new List<KeyCode>();
 
-        long lastUpdateTime = 0;
+        int lastUpdateFrame = -1;
 
 
         public UnblockingInput()
         {
-            // Enum values are cast from 0 up to this count, so any KeyCode whose numeric value is
-            // at or above the count is never polled.
-            s_keycodeCount = Enum.GetValues(typeof(KeyCode)).Length;
+            // The enum's own values, so KeyCodes numbered past the member count are polled too.
+            s_keycodes = (KeyCode[])Enum.GetValues(typeof(KeyCode));
             Update();
         }
         void Update()
         {
-            // Repeated queries within the same tick reuse the last snapshot; a new poll moves the
-            // current set into the previous set.
-            if (lastUpdateTime != DateTime.Now.Ticks)
+            // Repeated queries within the same frame reuse the last snapshot; the first poll of a
+            // frame moves the current set into the previous set.
+            if (lastUpdateFrame != Time.frameCount)
             {
                 s_pressedPrevious = new List<KeyCode>(s_pressed);
-                for (int i = 0; i < s_keycodeCount; i++)
+                for (int i = 0; i < s_keycodes.Length; i++)
                 {
-                    KeyCode keyCode = (KeyCode)i;
+                    KeyCode keyCode = s_keycodes[i];
                     if (Input.GetKey(keyCode))
                     {
                         if (!s_pressed.Contains(keyCode))
@@ -47,15 +46,15 @@ namespace Solvira.Utility.Inputs
                         s_pressed.Remove(keyCode);
                     }
                 }
-                lastUpdateTime = DateTime.Now.Ticks;
+                lastUpdateFrame = Time.frameCount;
             }
         }
 
         public bool GetKeyDown(KeyCode keyCode)
         {
             Update();
-            // True only between the poll that first saw the key and the next poll, so calling it
-            // again in a later tick loses the edge.
+            // True only during the frame whose poll first saw the key, so calling it again in a
+            // later frame loses the edge.
             return s_pressed.Contains(keyCode) && !s_pressedPrevious.Contains(keyCode);
         }
 
