@@ -189,5 +189,41 @@ public class UiTests : System.IDisposable
         EngineHost.RunFrames(1);
         Assert.Equal("False False True: start", State());
         Assert.Equal("start pause start stop", events);
+
+        // A stop button hidden and left unassigned is no fault.
+        (_buttons.displayStopButton, _buttons.stop) = (false, null);
+        TextWriter error = System.Console.Error;
+        StringWriter log = new StringWriter();
+        System.Console.SetError(log);
+        try
+        {
+            EngineHost.RunFrames(1);
+        }
+        finally
+        {
+            System.Console.SetError(error);
+        }
+        Assert.DoesNotContain("Exception", log.ToString());
+    }
+
+    [Fact]
+    public void SlidersSpanBothRangesAndTakeAZeroStepAsNone()
+    {
+        // Ranges 0..5 and 5..10: the maximum reaches 10. A step of 0 is no step: the slider runs 0..10.
+        (GPv3.GetParameterConstraint("MIN").max, GPv3.GetParameterConstraint("MAX").min) = (5, 5);
+        GPv3.GetParameterConstraint("TILT").step = 0;
+        MinMaxSliderBlock range = Block<MinMaxSliderBlock>("range2");
+        (range.min_parameterKey, range.max_parameterKey) = ("MIN", "MAX");
+        Slider("min", range);
+        Slider("max", range);
+        SliderBlock tilt = Block<SliderBlock>("tilt2");
+        tilt.parameterKey = "TILT";
+        Slider("slider", tilt);
+        EngineHost.RunFrames(1);
+
+        range.GetComponentsInChildren<Slider>()[1].value = 9;
+        tilt.GetComponentInChildren<Slider>().value = 7.25f;
+        Assert.Equal((10f, 9, 10f, 7.25f), (range.GetComponentsInChildren<Slider>()[1].maxValue, GPv3.GetParameter<int>("MAX"),
+            tilt.GetComponentInChildren<Slider>().maxValue, GPv3.GetParameter<float>("TILT")));
     }
 }

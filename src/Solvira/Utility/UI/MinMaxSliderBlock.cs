@@ -267,9 +267,9 @@ namespace Solvira.Utility.UI
             {
                 return false;
             }
-            // Step -1 means unstepped; any step that is zero or greater on either side makes the
-            // sliders stepped.
-            return Mathf.Max(minConstraint != null ? minConstraint.step : -1, maxConstraint != null ? maxConstraint.step : -1) >= 0;
+            // Step -1 (or any step of zero or less) means unstepped; a positive step on either side
+            // makes the sliders stepped.
+            return Mathf.Max(minConstraint != null ? minConstraint.step : -1, maxConstraint != null ? maxConstraint.step : -1) > 0;
         }
 
         int GetStepDecimals()
@@ -286,7 +286,7 @@ namespace Solvira.Utility.UI
             }
 
             float step = Mathf.Max(minConstraint != null ? minConstraint.step : -1, maxConstraint != null ? maxConstraint.step : -1);
-            if (step >= 0)
+            if (step > 0)
             {
                 return DecimalCount(step);
             }
@@ -321,9 +321,9 @@ namespace Solvira.Utility.UI
             Parameter maxConstraint = GPv3.GetParameterConstraint(max_parameterKey);
 
             float minValue = Mathf.Min(minConstraint != null ? minConstraint.min : 0, maxConstraint != null ? maxConstraint.min : 0);
-            // Takes the smaller of the two upper bounds. If the range collapses (min equals max),
-            // 1 is used so the slider keeps a usable span.
-            float maxValue = Mathf.Min(minConstraint != null ? minConstraint.max : 1, maxConstraint != null ? maxConstraint.max : 1);
+            // Takes the larger of the two upper bounds, so the range spans both parameters. If the
+            // range collapses (min equals max), 1 is used so the slider keeps a usable span.
+            float maxValue = Mathf.Max(minConstraint != null ? minConstraint.max : 1, maxConstraint != null ? maxConstraint.max : 1);
             if (((minConstraint == null && maxConstraint == null) || (minValue == maxValue)))
             {
                 return 1;
@@ -335,10 +335,10 @@ namespace Solvira.Utility.UI
         {
             Parameter minConstraint = GPv3.GetParameterConstraint(min_parameterKey);
             Parameter maxConstraint = GPv3.GetParameterConstraint(max_parameterKey);
-            // The min side's step takes priority. Without any step, 10^decimals is used, so for
+            // The min side's positive step takes priority. Without any, 10^decimals is used, so for
             // bounds 0..1.5 the sliders run 0..15.
-            if (minConstraint != null && minConstraint.step != -1) return 1f / minConstraint.step;
-            if (maxConstraint != null && maxConstraint.step != -1) return 1f / maxConstraint.step;
+            if (minConstraint != null && minConstraint.step > 0) return 1f / minConstraint.step;
+            if (maxConstraint != null && maxConstraint.step > 0) return 1f / maxConstraint.step;
             return Mathf.Pow(10, GetStepDecimals());
         }
 

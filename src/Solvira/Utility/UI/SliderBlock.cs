@@ -140,10 +140,10 @@ namespace Solvira.Utility.UI
         }
 
         /// <summary>
-        /// A step of zero or more gives whole-number slider positions, because the coefficient
-        /// scales each step to exactly 1.
+        /// A positive step gives whole-number slider positions, because the coefficient scales
+        /// each step to exactly 1. A step of zero or less means no step.
         /// </summary>
-        private bool IsStepped() => GPv3.GetParameterConstraint(parameterKey)?.step >= 0;
+        private bool IsStepped() => GPv3.GetParameterConstraint(parameterKey)?.step > 0;
         private int GetStepDecimals()
         {
             // Counts the digits after the separator in the value's string form, for example 0.25
@@ -152,7 +152,7 @@ namespace Solvira.Utility.UI
             var param = GPv3.GetParameterConstraint(parameterKey);
             if (param == null) return 1;
             // With no step, the precision falls back to the larger precision of min or max.
-            return param.step >= 0 ? DecimalCount(param.step) : Mathf.Max(DecimalCount(param.min), DecimalCount(param.max), 0);
+            return param.step > 0 ? DecimalCount(param.step) : Mathf.Max(DecimalCount(param.min), DecimalCount(param.max), 0);
         }
 
         private float GetMinValue()
@@ -211,7 +211,7 @@ namespace Solvira.Utility.UI
             if (param == null) return 1.0f;
             // For example, a step of 0.01 gives a coefficient of 100, so a stored 0.5 appears as
             // 50.
-            if (param.step != -1) return 1.0f / param.step;
+            if (param.step > 0) return 1.0f / param.step;
             // With no step, a stored value with 2 decimals is scaled by 10^2 = 100.
             return Mathf.Pow(10, GetStepDecimals());
         }

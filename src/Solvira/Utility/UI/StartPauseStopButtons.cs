@@ -53,11 +53,11 @@ namespace Solvira.Utility.UI
                 ApplyListeners();
             }
 
-            // Start and pause share one slot. The stop button shows only while running, and only
-            // if enabled.
+            // Start and pause share one slot. The stop button, when assigned, shows only while
+            // running, and only if enabled.
             start.gameObject.SetActive(!isStarted);
             pause.gameObject.SetActive(isStarted);
-            stop.gameObject.SetActive(displayStopButton && isStarted);
+            if (stop) stop.gameObject.SetActive(displayStopButton && isStarted);
         }
 
         private void ApplyTransforms()
