@@ -222,12 +222,8 @@ namespace Solvira.PatientManager
             if (value == null && (!IsNullable<T>()))
                 throw new System.NullReferenceException("" + $"Value extracted from {key} is NULL and can't be converted to {wantedType}");
 
-            // The setter below already fires OnParameterValueChanged when the value differs, and
-            // the call after it fires again. Listeners should therefore expect two calls for one
-            // change and one call when the value is unchanged.
+            // The setter below fires OnParameterValueChanged once, and only when the value differs.
             SetParameterAsObject(key, value);
-            if (GPv3.OnParameterValueChanged != null)
-                OnParameterValueChanged(key);
         }
 
         /// <summary>
@@ -274,8 +270,6 @@ namespace Solvira.PatientManager
                 throw new System.NullReferenceException("" + $"Value extracted from {key} is NULL and can't be converted to {wantedType}");
 
             SetResultAsObject(key, value);
-            if (GPv3.OnResultValueChanged != null)
-                OnResultValueChanged(key);
         }
 
         /// <summary>
@@ -397,13 +391,13 @@ namespace Solvira.PatientManager
         {
             Initialize();
 
-            // Values arrive untyped and are stored without a type check. Unknown keys are logged
-            // and skipped, and the remaining pairs still apply.
+            // Values arrive untyped and are stored converted to the declared type. Unknown keys and
+            // values that do not convert are logged and skipped, and the remaining pairs still apply.
             foreach (KeyValuePair<string, object> pair in dictionary)
             {
                 try
                 {
-                    SetParameterAsObject(pair.Key, pair.Value);
+                    SetParameterAsObject(pair.Key, Convert(pair.Value, GetType(pair.Key)));
                 }
                 catch (Exception e)
                 {
@@ -642,9 +636,8 @@ namespace Solvira.PatientManager
                 throw new InvalidParameterException("The key " + parameterKey + " doesn't exist.");
 
             var parameter = s_parameters[parameterKey];
-            // This is a reference comparison between boxed objects, so two equal boxed numbers
-            // still count as a change and raise the callback.
-            if (parameter.value != value)
+            // Boxed values are compared by value, so setting an equal number raises no callback.
+            if (!Equals(parameter.value, value))
             {
                 parameter.value = value;
                 if (GPv3.OnParameterValueChanged != null)
@@ -667,7 +660,7 @@ namespace Solvira.PatientManager
 
             var result = s_result[resultKey];
 
-            if (result.value != value)
+            if (!Equals(result.value, value))
             {
                 result.value = value;
                 if (GPv3.OnResultValueChanged != null)
