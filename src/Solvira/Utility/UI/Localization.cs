@@ -15,7 +15,7 @@ namespace Solvira.Utility.UI
 
         public string term;
 
-        TextMeshPro _tmp_text;
+        TMP_Text _tmp_text;
         Text _legacy_text;
         TextMesh _legacy_textMesh;
 
@@ -30,15 +30,20 @@ namespace Solvira.Utility.UI
             ApplyTermTranslation();
             // The text is applied again when Communication initializes, since translations may
             // arrive after Start.
-            Communication.OnInitialization.AddListener(() =>
-            {
-                ApplyTermTranslation();
-            });
+            Communication.OnInitialization.AddListener(ApplyTermTranslation);
+        }
+
+        /// <summary>
+        /// Leaves the static event, so a destroyed component is no longer called or kept.
+        /// </summary>
+        void OnDestroy()
+        {
+            Communication.OnInitialization.RemoveListener(ApplyTermTranslation);
         }
 
         void GetComponents()
         {
-            _tmp_text = GetComponentInChildren<TextMeshPro>();
+            _tmp_text = GetComponentInChildren<TMP_Text>();
             _legacy_text = GetComponentInChildren<Text>();
             _legacy_textMesh = GetComponentInChildren<TextMesh>();
         }
