@@ -463,20 +463,27 @@ namespace Solvira.PatientManager
         /// <summary>
         /// Removes every section from the marker up to and including the terminator. When no
         /// terminator follows the marker, the text is returned unchanged from that point on. For
-        /// example, "a//b\nc" becomes "ac".
+        /// example, "a//b\nc" becomes "ac". A marker inside a quoted value, such as the "//" of
+        /// a web link, is kept.
         /// </summary>
         private static string RemoveSections(string text, string from, string to)
         {
             string remaining = text;
+            int searchFrom = 0;
             while (true)
             {
-                int start = remaining.IndexOf(from);
+                int start = remaining.IndexOf(from, searchFrom);
                 if (start == -1)
                 {
                     return remaining;
                 }
+                if (remaining.Substring(0, start).Count(c => c == '"') % 2 == 1)
+                {
+                    searchFrom = start + from.Length;
+                    continue;
+                }
                 int length = remaining.Substring(start).IndexOf(to) + to.Length;
-                if (length < 1)
+                if (length < to.Length)
                 {
                     return remaining;
                 }
