@@ -85,10 +85,10 @@ namespace Solvira.PatientManager
                 _elapsedTime += Time.deltaTime;
             }
 
-            if (LimitedSessionDuration && _elapsedTime >= SessionDuration)
+            if (_isPlaying && LimitedSessionDuration && _elapsedTime >= SessionDuration)
             {
-                // This stays true on every later frame, so Quit can run each frame until the
-                // application exits, and OnBeforeQuit may fire more than once.
+                // Quit stops the timer, so a quit that does not end the application at once is not
+                // asked again on the following frames, only once the session plays again.
                 Quit();
             }
 
